@@ -490,7 +490,7 @@ namespace FuelGuages
                                 number.r.enabled = false; // hide the numbers
                                 base.gameObject
                                     .GetComponentInChildren<usablescript>()
-                                        .gameObject.
+                                        ?.gameObject.
                                         SetActive(false);
                             }
                         }
