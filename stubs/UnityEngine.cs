@@ -257,7 +257,7 @@ namespace UnityEngine
 
         static bool Runs(Behaviour behaviour)
         {
-            return behaviour.enabled && !behaviour.destroyed && behaviour.gameObject.activeInHierarchy;
+            return behaviour.enabled && behaviour.gameObject.activeInHierarchy;
         }
 
         // As the engine does, an error in one behaviour is logged and the frame goes on.
