@@ -90,8 +90,8 @@ namespace FuelGuages
                                     .d.items
                                     .Append(OilGuage)
                                     .ToArray();
-            // Turns off the first collider found under the template.
-            OilGuage.GetComponentInChildren<Collider>().enabled = false;
+            // Turns off the first collider found under the template, which is inactive.
+            OilGuage.GetComponentInChildren<Collider>(true).enabled = false;
         }
 
         /// <summary>
@@ -539,8 +539,8 @@ namespace FuelGuages
                         || !scriptcar.ignition
                     )
                 {
-                    // Off state: lamp hidden, face unlit, both latches cleared and needle values
-                    // set to 0.
+                    // Off state: lamp hidden, face and needles unlit, both latches cleared and
+                    // needle values set to 0.
                     lowLight.SetActive(false);
                     lowF = false;
                     meter.R.material = meter.OffM;
@@ -548,7 +548,7 @@ namespace FuelGuages
                     foreach (meterscript.meterstuff stuff in meter.mutatok)
                     {
                         stuff.value = 0f;   
-                        meter.R.material = meter.OffM;
+                        stuff.mutato.R.material = stuff.mutato.OffM;
                     }
                 }
                 else

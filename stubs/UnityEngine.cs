@@ -171,13 +171,14 @@ namespace UnityEngine
         public T[] GetComponents<T>() where T : Component => components.OfType<T>().ToArray();
 
         /// <summary>
-        /// The object itself always, then its active children, depth first.
+        /// The object itself always, then its children that are active in the hierarchy (or all,
+        /// with includeInactive), depth first.
         /// </summary>
-        public T GetComponentInChildren<T>() where T : Component
+        public T GetComponentInChildren<T>(bool includeInactive = false) where T : Component
         {
             return GetComponent<T>() ?? transform.children
-                .Where(child => child.gameObject.activeSelf)
-                .Select(child => child.gameObject.GetComponentInChildren<T>())
+                .Where(child => includeInactive || child.gameObject.activeInHierarchy)
+                .Select(child => child.gameObject.GetComponentInChildren<T>(includeInactive))
                 .FirstOrDefault(found => found != null);
         }
 

@@ -25,7 +25,7 @@ public class JobTests
         Assert.False(template.activeInHierarchy);
         Assert.Equal("OilPlaceholder", template.transform.parent.gameObject.name);
         Assert.Same(mainscript.M.transform, template.transform.parent.parent);
-        Assert.False(template.GetComponentInChildren<Collider>().enabled);
+        Assert.False(template.GetComponentInChildren<Collider>(true).enabled);
         Assert.True(itemdatabase.d.gww2compass.GetComponent<Collider>().enabled);
         Assert.Equal(1f, Math.Abs(template.transform.Find("gww2compass(Clone)").rotation.y), 4);
 
