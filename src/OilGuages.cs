@@ -169,7 +169,7 @@ namespace FuelGuages
                 {
                     // FStart is called first if the save script has not started, so the id read
                     // next comes from a started script.
-                    if (!(tosave.started)) tosave.FStart();
+                    if (!tosave.started) tosave.FStart();
                     // Seeding with the id and the seed gives the same face to the same compass on
                     // every load. The int product wraps on overflow instead of throwing, because
                     // arithmetic is unchecked by default.
@@ -205,8 +205,8 @@ namespace FuelGuages
                             face.transform.localPosition = new Vector3(
                                 0, 0, -0.008f
                             );
-                            // The mesh comes from the first MeshFilter under gerror, which the
-                            // existing comment calls a vertical plane.
+                            // The mesh comes from the first MeshFilter under gerror, a vertical
+                            // plane.
                             face.AddComponent<MeshFilter>().mesh = //vertical plane
                                     itemdatabase.d.gerror
                                         .GetComponentInChildren<
@@ -329,7 +329,7 @@ namespace FuelGuages
                                     // the order i, o, p, u, y, t, l, k, so with several letters
                                     // the last one in that order wins: ty gives red, not yellow.
                                     // Several colours have channels above 1.
-                                    string glow = stuff[2].ToLower();;
+                                    string glow = stuff[2].ToLower();
                                     if (glow.Contains("i"))
                                         meter.OnM.SetColor(
                                             "_EmissionColor",
@@ -643,7 +643,7 @@ namespace FuelGuages
                     {
                         if (c != this)
                         {
-                            string name = c.GetType().Name.ToString().ToLower();
+                            string name = c.GetType().Name.ToLower();
                             if (name.Contains("runden")
                                 || name.Contains("tacho")
                                 || name.Contains("ghaleas")
