@@ -292,44 +292,44 @@ namespace FuelGuages
                                     meter.R
                                         .material.mainTexture
                                         .name);
-                            var stuff = fname.Split(
+                            var settings = fname.Split(
                                     new char[] { 'f' },
                                     StringSplitOptions.RemoveEmptyEntries);
                             // An empty split falls into the catch and keeps every default.
-                            if (stuff.Length == 0) throw new Exception();
-                            if (stuff[0] != null)
+                            if (settings.Length == 0) throw new Exception();
+                            if (settings[0] != null)
                             {
                                 // Everything except digits and minus signs is dropped before
                                 // parsing, so x-120 parses as -120 and 12.5 as 125. Text that
                                 // still fails TryParse keeps the default.
-                                stuff[0] = System.Text.RegularExpressions.Regex.Replace(
-                                    stuff[0],
+                                settings[0] = System.Text.RegularExpressions.Regex.Replace(
+                                    settings[0],
                                     "[^0-9-]+",
                                     ""); //removed non number chars
-                                if (float.TryParse(stuff[0], out float f))
+                                if (float.TryParse(settings[0], out float f))
                                     face_minAngle = f;
                             }
-                            if (stuff.Length > 1)
+                            if (settings.Length > 1)
                             {
-                                if (stuff[1] != null)
+                                if (settings[1] != null)
                                 {
-                                    stuff[1] = System.Text.RegularExpressions.Regex.Replace(
-                                    stuff[1],
+                                    settings[1] = System.Text.RegularExpressions.Regex.Replace(
+                                    settings[1],
                                     "[^0-9-]+",
                                     "");
-                                    if (float.TryParse(stuff[1], out float g))
+                                    if (float.TryParse(settings[1], out float g))
                                         face_maxAngle = g;
                                 }
                             }
-                            if (stuff.Length > 2)
+                            if (settings.Length > 2)
                             {
-                                if (stuff[2] != null)
+                                if (settings[2] != null)
                                 {
                                     // Each letter found overwrites the emission colour, tested in
                                     // the order i, o, p, u, y, t, l, k, so with several letters
                                     // the last one in that order wins: ty gives red, not yellow.
                                     // Several colours have channels above 1.
-                                    string glow = stuff[2].ToLower();
+                                    string glow = settings[2].ToLower();
                                     if (glow.Contains("i"))
                                         meter.OnM.SetColor(
                                             "_EmissionColor",
@@ -373,11 +373,11 @@ namespace FuelGuages
                                 }
                             }
 
-                            if (stuff.Length > 3)
+                            if (settings.Length > 3)
                             {
-                                if (stuff[3] != null)
+                                if (settings[3] != null)
                                 {
-                                    string color = stuff[3].ToLower();
+                                    string color = settings[3].ToLower();
                                     // Letters are tested w, then b, then r, so wb gives white and
                                     // any other text gives grey. A missing fourth part keeps
                                     // white.
@@ -557,13 +557,13 @@ namespace FuelGuages
                     // so a maxC of 60 with 15 left gives each needle the value 15 against a
                     // maxValue of 60.
                     tankcap = scriptcar.Engine.T.F.maxC;
-                    var fuelLevel = scriptcar.Engine.T.F.GetAmount();
+                    var oilLevel = scriptcar.Engine.T.F.GetAmount();
                         foreach (
                             meterscript.meterstuff stuff in meter.mutatok
                         )
                         {
                             stuff.mutato.maxValue = tankcap;
-                            stuff.value = fuelLevel;
+                            stuff.value = oilLevel;
                             stuff.mutato.R.material =
                                 (
                                     scriptcar.lampak != 0
