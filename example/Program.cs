@@ -13,7 +13,7 @@ mainscript.LoadGame(20261218);
 if (args.Length > 0) ModLoader.assetsRoot = args[0];
 var mod = new OilGuages();
 if (mod.LoadInDB) mod.dbLoad();
-Console.WriteLine("1. Load: " + OilGuages.textures.Length + " face textures ("
+Console.WriteLine("Load: " + OilGuages.textures.Length + " face textures ("
     + string.Join(", ", OilGuages.textures.Select(t => t.name)) + "), "
     + itemdatabase.d.items.Length + " items, the last '" + itemdatabase.d.items.Last().name + "'");
 
@@ -23,7 +23,7 @@ var spawner = UnityEngine.Object.Instantiate(itemdatabase.d.items.Last(), new Ve
 Frame.Step();
 var spawned = savedatascript.d.toSaveStuff.Values.Single();
 Frame.Step();
-Console.WriteLine("2. Spawn: a compass got id " + spawned.idInSave + ", "
+Console.WriteLine("Spawn: a compass got id " + spawned.idInSave + ", "
     + (IsGauge(spawned.gameObject) ? "it is an oil gauge" : "it is a plain compass")
     + "; the spawner is " + (spawner == null ? "gone" : "still there"));
 
@@ -36,12 +36,12 @@ foreach (var saved in new[] { gauge, compass })
     var id = saved.GetComponent<tosaveitemscript>().idInSave;
     if (!IsGauge(saved))
     {
-        Console.WriteLine("3. Convert: id " + id + " stays a plain compass");
+        Console.WriteLine("Convert: id " + id + " stays a plain compass");
         continue;
     }
     var meter = saved.GetComponent<OilGuages.gaugestuff>().meter;
     var needle = meter.mutatok[0].mutato;
-    Console.WriteLine("3. Convert: id " + id + " is an oil gauge, face '" + meter.OffM.mainTexture.name
+    Console.WriteLine("Convert: id " + id + " is an oil gauge, face '" + meter.OffM.mainTexture.name
         + "', sweep " + needle.minAngle + " to " + needle.maxAngle + ", needle colour " + Rgb(needle.OffM.color)
         + ", glow " + Rgb(meter.OnM.GetColor("_EmissionColor")));
 }
@@ -66,7 +66,7 @@ void Drive(string step, bool ignition, float amount, int lamps)
     Frame.Step();
     var gaugestuff = gauge.GetComponent<OilGuages.gaugestuff>();
     var stuff = gaugestuff.meter.mutatok[0];
-    Console.WriteLine("4. Drive, " + step + ": needle " + stuff.value + " of " + stuff.mutato.maxValue
+    Console.WriteLine("Drive, " + step + ": needle " + stuff.value + " of " + stuff.mutato.maxValue
         + ", lamp " + (gaugestuff.lowLight.activeSelf ? "shown" : "hidden")
         + ", face " + (gaugestuff.meter.R.material == gaugestuff.meter.OnM ? "lit" : "unlit"));
 }
